@@ -187,8 +187,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
 
 				TorvavelJobType refJobType;
 				ScheduleInformationList refScheduleInformationList = new ScheduleInformationList();
-				RunWorkerCompletedEventArgs e = new RunWorkerCompletedEventArgs();
-				e.Result = refScheduleInformationList;
+				RunWorkerCompletedEventArgs e = new RunWorkerCompletedEventArgs(refScheduleInformationList, null, false);
 				DclTimer.Start();
 
 				for (int scheduleNumber = MinScheduleNumber; scheduleNumber <= MaxScheduleNumber; scheduleNumber++)
@@ -267,8 +266,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
 					// adding to the original list.
 					ScheduleInformationList refScheduleInformationList = new ScheduleInformationList();
 					refScheduleInformationList.AddRange((ScheduleInformationList)(e as RunWorkerCompletedEventArgs).Result);
-					RunWorkerCompletedEventArgs m = new RunWorkerCompletedEventArgs();
-					m.Result = refScheduleInformationList;
+					RunWorkerCompletedEventArgs m = new RunWorkerCompletedEventArgs(refScheduleInformationList, null, false);
 					BeginInvoke(new EventHandler(FillListGui), sender, m);
 				}
 				else 

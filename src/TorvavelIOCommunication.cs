@@ -141,11 +141,11 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
                 {
                     ResetObject();
 
-                    _ioUnitName = ioUnitName;
-
                     // We must have a Torvavel unit
                     if (_configHelper.ReadProperty(ConfigurationDatabaseHelper.EioTypeName.Unit, ioUnitName, "VendorId") != "90")
                         return IOState.Error;
+
+                    _ioUnitName = ioUnitName;
 
                     if (!CreateSignals())
                     {
@@ -159,7 +159,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
                 {
                     return IOState.NotRunning;
                 }
-                return IOState.Running;
+                return IOState.OK;
             }
             catch (Exception e)
             {
