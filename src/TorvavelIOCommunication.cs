@@ -109,10 +109,12 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
             _writeEvent = new AutoResetEvent(false);
 
             _writeBackgroundWorker = new BackgroundWorker();
+            _writeBackgroundWorker.WorkerSupportsCancellation = true;
             _writeBackgroundWorker.DoWork += new DoWorkEventHandler(_writeBackgroundWorker_DoWork);
             _writeBackgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(_writeBackgroundWorker_RunWorkerCompleted);
 
             _readBackgroundWorker = new BackgroundWorker();
+            _readBackgroundWorker.WorkerSupportsCancellation = true;
             _readBackgroundWorker.DoWork += new DoWorkEventHandler(_readBackgroundWorker_DoWork);
             _readBackgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(_readBackgroundWorker_RunWorkerCompleted);
         }
@@ -344,6 +346,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
 
         public void ReadAsyncCancel()
         {
+            _readBackgroundWorker.CancelAsync();
         }
 
         struct ReadArgument
@@ -394,6 +397,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
 
         public void WriteAsyncCancel()
         {
+            _writeBackgroundWorker.CancelAsync();
         }
 
         /// <summary>
@@ -507,6 +511,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
             result.Succeeded = Write(argument.Address, argument.Data);
 
             e.Result = result;
+            e.Cancel = _writeBackgroundWorker.CancellationPending;
         }
 
         private void _readBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -517,6 +522,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
             result.Succeeded = Read(argument.Address, argument.Length, out result.Data);
 
             e.Result = result;
+            e.Cancel = _readBackgroundWorker.CancellationPending;
         }
 
         /// <summary>
@@ -527,7 +533,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
         {
             if (WriteAsyncCompleted != null)
             {
-                AsyncResult result = (AsyncResult)e.Result;
+                AsyncResult result = e.Cancelled ? new AsyncResult() : (AsyncResult)e.Result;
                 WriteAsyncEventArgs args = new WriteAsyncEventArgs(result.Succeeded);
                 WriteAsyncCompleted(this, args);
             }
@@ -541,7 +547,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
         {
             if (ReadAsyncCompleted != null)
             {
-                AsyncResult result = (AsyncResult)e.Result;
+                AsyncResult result = e.Cancelled ? new AsyncResult() : (AsyncResult)e.Result;
                 ReadAsyncEventArgs args = new ReadAsyncEventArgs(result.Succeeded, result.Data);
                 ReadAsyncCompleted(this, args);
             }
