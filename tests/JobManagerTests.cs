@@ -8,6 +8,14 @@ using Xunit;
 
 public class JobManagerTests
 {
+    private static TorvavelManager Open(string unitName, int weldSystemNumber)
+    {
+        TestDevice.Connect(unitName, weldSystemNumber);
+        TorvavelManager manager = new TorvavelManager();
+        Assert.Equal(IOState.OK, manager.Open(unitName));
+        return manager;
+    }
+
     private static TorvavelJobType Job(TorvavelManager manager, int jobNo, out string name)
     {
         Assert.True(manager.LoadJob(jobNo));
@@ -47,10 +55,8 @@ public class JobManagerTests
     [Fact]
     public void CreateJobStoresTheCurrentSettingsUnderTheNumber()
     {
-        TestDevice.Connect("CreateUnit", 12);
-        using (TorvavelManager manager = new TorvavelManager())
+        using (TorvavelManager manager = Open("CreateUnit", 12))
         {
-            Assert.Equal(IOState.OK, manager.Open("CreateUnit"));
             Assert.True(manager.LoadJob(3));
             Assert.True(manager.CreateJob(5));
             string name;
@@ -62,10 +68,8 @@ public class JobManagerTests
     [Fact]
     public void DuplicateJobCopiesTheJobToTheNewNumber()
     {
-        TestDevice.Connect("CopyUnit", 13);
-        using (TorvavelManager manager = new TorvavelManager())
+        using (TorvavelManager manager = Open("CopyUnit", 13))
         {
-            Assert.Equal(IOState.OK, manager.Open("CopyUnit"));
             Assert.True(manager.DuplicateJob(1, 7));
             string name;
             Assert.Equal(TorvavelJobType.MIGPulse, Job(manager, 7, out name));
@@ -77,10 +81,8 @@ public class JobManagerTests
     [Fact]
     public void DeleteJobLeavesTheNumberNotProgrammed()
     {
-        TestDevice.Connect("DeleteUnit", 14);
-        using (TorvavelManager manager = new TorvavelManager())
+        using (TorvavelManager manager = Open("DeleteUnit", 14))
         {
-            Assert.Equal(IOState.OK, manager.Open("DeleteUnit"));
             Assert.True(manager.DeleteJob(1));
             string name;
             Assert.Equal(TorvavelJobType.NotProgrammed, Job(manager, 1, out name));
