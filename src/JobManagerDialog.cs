@@ -170,6 +170,10 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
 			catch (Exception ex) 
 			{
 				Debug.WriteLine(ex, this, "ReadSchedules");
+				// A scan that could not start, because the previous one still runs, takes its
+				// handlers off again, so they are not fired twice later.
+				_backgroundWorker.DoWork -= _backgroundWorker_DoWork;
+				_backgroundWorker.RunWorkerCompleted -= _backgroundWorker_RunWorkerCompleted;
 				bRetVal = false;
 			}
 			return bRetVal;

@@ -97,6 +97,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
 
         private object _readAsyncLock = new object();
         private object _writeAsyncLock = new object();
+        private static object _semaphoreLock = new object();
 
         public TorvavelIOCommunication()
         {
@@ -166,6 +167,9 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
             catch (Exception e)
             {
                 Debug.WriteLine(e, this, "ConnectIO", "ioUnitName=" + ioUnitName);
+                // Signal creation that throws must not leave the name stored, or the next Open
+                // with the same name would report the half-created unit as open.
+                ResetObject();
                 return IOState.Error;
             }
         }
@@ -189,12 +193,9 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
             {
                 bool succeeded = false;
 
-                // We should have semaphore control
-                if (_readSemaphoreSignal.Value == 0)
+                // We should have semaphore control; take the read semaphore to ensure only we read
+                if (TakeSemaphore(_readSemaphoreSignal))
                 {
-                    // Take the read semaphore to ensure only we read
-                    _readSemaphoreSignal.Set();
-
                     // A read is only started when the command signal is low and the address fits
                     // in the starting-address group signal; otherwise nothing is triggered and the
                     // method returns false with the semaphore released.
@@ -274,16 +275,15 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
         /// </summary>
         public bool Write(uint address, uint[] data)
         {
+            bool semaphoreTaken = false;
             try
             {
                 bool succeeded = false;
 
-                // We should have semaphore control
-                if (_writeSemaphoreSignal.Value == 0)
+                // We should have semaphore control; take the write semaphore to ensure only we write
+                semaphoreTaken = TakeSemaphore(_writeSemaphoreSignal);
+                if (semaphoreTaken)
                 {
-                    // Take the write semaphore to ensure only we write
-                    _writeSemaphoreSignal.Set();
-
                     if (_writeSignal.Value == 0 && address <= _startingAddressSignal.GroupMaxValue)
                     {
                         _startingAddressSignal.GroupValue = address;
@@ -340,7 +340,26 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
             catch (Exception e)
             {
                 Debug.WriteLine(e, this, "Write");
+                // A write that fails after taking the semaphore, for example on a null array,
+                // releases it so later writes are not refused.
+                if (semaphoreTaken)
+                    _writeSemaphoreSignal.Reset();
                 return false;
+            }
+        }
+
+        /// <summary>
+        /// Checks and takes a semaphore in one step, so two callers in this process cannot both
+        /// find it clear and both run the handshake.
+        /// </summary>
+        private static bool TakeSemaphore(DigitalSignal semaphore)
+        {
+            lock (_semaphoreLock)
+            {
+                if (semaphore.Value != 0)
+                    return false;
+                semaphore.Set();
+                return true;
             }
         }
 
@@ -756,8 +775,8 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
         }
 
         /// <summary>
-        /// Signals, SDK helpers and workers are released on both paths, including from the
-        /// finalizer; the flag makes a second call do nothing.
+        /// Signals, SDK helpers, wait events and workers are released on both paths, including from
+        /// the finalizer; the flag makes a second call do nothing.
         /// </summary>
         protected void Dispose(bool disposing)
         {
@@ -784,6 +803,16 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
                 {
                     _ioHelper.Dispose();
                     _ioHelper = null;
+                }
+                if (_newDataReadyEvent != null)
+                {
+                    _newDataReadyEvent.Close();
+                    _newDataReadyEvent = null;
+                }
+                if (_writeEvent != null)
+                {
+                    _writeEvent.Close();
+                    _writeEvent = null;
                 }
                 if (_readBackgroundWorker != null)
                 {

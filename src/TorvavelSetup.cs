@@ -29,12 +29,12 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
 		///<summary>
 		///Get/Set the tag group name.
 		///</summary>
-		public int GroupName { get; internal set; }
+		public string GroupName { get; internal set; }
 
 		///<summary>
 		///Get/Set the tag value name.
 		///</summary>
-		public int ValueName { get; internal set; }
+		public string ValueName { get; internal set; }
 
 		///<summary>
 		///Get/Get the tag group number.
@@ -354,10 +354,10 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
                                     tag.Address = tag.Index + UstAddressOffset;
                                     break;
                                 case UstGroupName:
-                                    tag.GroupName = reader.ReadElementContentAsInt();
+                                    tag.GroupName = reader.ReadElementContentAsString();
                                     break;
                                 case UstValueName:
-                                    tag.ValueName = reader.ReadElementContentAsInt();
+                                    tag.ValueName = reader.ReadElementContentAsString();
                                     break;
                                 case UstGroupNumber:
                                     tag.GroupNo = reader.ReadElementContentAsInt();

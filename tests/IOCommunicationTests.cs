@@ -42,6 +42,8 @@ public class IOCommunicationTests
             Assert.False(io.Write(Address, new uint[5]));
             Assert.False(io.Read(65536, 1, out data));
             Assert.False(io.Write(65536, new uint[1]));
+            Assert.False(io.Write(Address, null));
+            Assert.True(io.Write(Address, new uint[1]));
         }
     }
 

@@ -108,6 +108,7 @@ public class JobManagerTests
         using (TorvavelSetup setup = new TorvavelSetup())
         {
             Assert.Equal(57344 + 24, setup.USTTags.Find("host_tag_job_common_psmode").Address);
+            Assert.Equal("Power source mode", setup.USTTags.Find("HOST_TAG_JOB_COMMON_PSMODE").ValueName);
             Assert.Equal(default(USTTag), setup.USTTags.Find("HOST_TAG_NOT_IN_FILE"));
         }
     }

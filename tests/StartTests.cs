@@ -24,16 +24,21 @@ public class StartTests
     }
 
     [Fact]
-    public void IsCompatibleAnswersErrorWithoutUnitAndForAnotherVendorEachTime()
+    public void IsCompatibleAnswersErrorWithoutUnitForAnotherVendorAndWithoutWeldSystemEachTime()
     {
         IOUnit otherVendor = new IOUnit("OtherVendorUnit");
         otherVendor.Properties["VendorId"] = "75";
         new Controller().IOSystem.Add(otherVendor);
+        IOUnit unmapped = new IOUnit("UnmappedTorvavelUnit");
+        unmapped.Properties["VendorId"] = "90";
+        new Controller().IOSystem.Add(unmapped);
         using (IntegratedPSViewTorvavel view = new IntegratedPSViewTorvavel())
         {
             Assert.Equal(IOState.Error, view.IsCompatible(new WeldSystemDefinition("")));
             Assert.Equal(IOState.Error, view.IsCompatible(new WeldSystemDefinition("OtherVendorUnit")));
             Assert.Equal(IOState.Error, view.IsCompatible(new WeldSystemDefinition("OtherVendorUnit")));
+            Assert.Equal(IOState.Error, view.IsCompatible(new WeldSystemDefinition("UnmappedTorvavelUnit")));
+            Assert.Equal(IOState.Error, view.IsCompatible(new WeldSystemDefinition("UnmappedTorvavelUnit")));
         }
     }
 }
