@@ -121,7 +121,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
 			}
 			catch (Exception ex)
 			{
-				Debug.WriteLine(ex, this, "CreateSchedule");
+				Debug.WriteLine(ex, this, "DeleteSchedule");
 				bRetVal = false;
 			}
 			return bRetVal;
@@ -270,8 +270,8 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
 					// adding to the original list.
 					ScheduleInformationList refScheduleInformationList = new ScheduleInformationList();
 					refScheduleInformationList.AddRange((ScheduleInformationList)(e as RunWorkerCompletedEventArgs).Result);
-					RunWorkerCompletedEventArgs m = new RunWorkerCompletedEventArgs(refScheduleInformationList, null, false);
-					BeginInvoke(new EventHandler(FillListGui), sender, m);
+					RunWorkerCompletedEventArgs copyArgs = new RunWorkerCompletedEventArgs(refScheduleInformationList, null, false);
+					BeginInvoke(new EventHandler(FillListGui), sender, copyArgs);
 				}
 				else 
 				{

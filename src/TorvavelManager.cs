@@ -349,7 +349,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
 			}
 			catch (Exception ex) 
 			{
-				Debug.WriteLine(ex, this, "CreateJob()");
+				Debug.WriteLine(ex, this, "CreateAndStoreJob()");
 			}
 			return false;
 		}

@@ -297,8 +297,8 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
             try
             {
                 // The tag file is expected next to the add-in assembly.
-                string point = FileSystemHelper.GetAssemblyDirectory(Assembly.GetExecutingAssembly());
-                string fileName = point + "\\UST_Tags.xml";
+                string assemblyDirectory = FileSystemHelper.GetAssemblyDirectory(Assembly.GetExecutingAssembly());
+                string fileName = assemblyDirectory + "\\UST_Tags.xml";
                 using (XmlTextReader xmlReader = new XmlTextReader(fileName))
                 {
                     // With no resolver, external DTDs and entities in the file are not fetched.
