@@ -221,9 +221,6 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
 		///</returns>
 		public bool CreateJob(int jobNo) 
 		{
-
-			USTTag refTag = _torvavelSetup.USTTags.Find("HOST_TAG_JOB_COMMAND_CREATEJOB");
-
 			try 
 			{
 				// The target number must be set before the create command is written.

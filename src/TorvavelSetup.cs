@@ -115,7 +115,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
                 if (data < 0)
                 {
                     uVal = (ushort)(-data);
-                    uVal = (ushort)(~(ushort)uVal + 1);
+                    uVal = (ushort)(~uVal + 1);
                 }
                 else
                 {
@@ -179,7 +179,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
                         if ((rawData >> 15) > 0)
                         {
                             ushort uVal = (ushort)rawData;
-                            uVal = (ushort)(~(ushort)uVal + 1);
+                            uVal = (ushort)(~uVal + 1);
                             // Example: raw 0xFFFB gives magnitude 5, which with Factor 1 returns
                             // -5.
                             return -Convert.ToInt16(uVal) * Factor;
