@@ -228,9 +228,7 @@ namespace ABB.Robotics.AW.PowerSources.Torvavel
 	}
 
 	///<summary>
-	/// <summary>
 	/// The Torvavel TorvavelSetup class hold connection to the Torvavel Setup xml file.
-	/// </summary>
 	///</summary>
 	public class TorvavelSetup : IDisposable
     {
